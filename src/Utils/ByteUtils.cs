@@ -46,7 +46,7 @@ namespace UCAgent.Utils {
 				buffer = new byte[0];
 			}
 
-			for (int i = startIndex; i < finishIndex; i++) {
+			for (int i = startIndex; i <= finishIndex; i++) {
 				if (i >= buffer.Length + startIndex) {
 					// Padding
 					array[i] = 10;
@@ -69,7 +69,7 @@ namespace UCAgent.Utils {
 		}
 
 		public static short FetchShort(byte[] array, int startIndex) {
-			return BitConverter.ToInt16(array, startIndex);
+			return (short)((array[startIndex] << 8) + array[startIndex + 1]);
 		}
 
 		public static int FetchInt(byte[] array, int startIndex) {
@@ -82,7 +82,7 @@ namespace UCAgent.Utils {
 		}
 
 		public static long FetchLong(byte[] array, int startIndex) {
-			return BitConverter.ToInt64(array, startIndex);
+			return ((long)FetchInt(array, startIndex) << 32) + (uint)FetchInt(array, startIndex + 4);
 		}
 
 		public static string FetchString(byte[] array, int startIndex, int finishIndex) {

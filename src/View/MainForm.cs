@@ -607,13 +607,13 @@ namespace UCAgent.View
 
         /// <summary>
         /// Builds a zero-padded h:m:s string. For example, 1 h 5 m 7 s gives "01:05:07".
-        /// TimeSpan.Hours excludes whole days.
         /// </summary>
         private string FormatElapsedTime(TimeSpan time)
         {
             string result = "";
+            int hours = (int)time.TotalHours;
             
-            result += time.Hours > 9 ? time.Hours.ToString() : "0" + time.Hours;
+            result += hours > 9 ? hours.ToString() : "0" + hours;
             result += ":";
             result += time.Minutes > 9 ? time.Minutes.ToString() : "0" + time.Minutes;
             result += ":";
