@@ -15,6 +15,7 @@ namespace InTheHand.Net.Sockets {
 		}
 
 		public void Start() {
+			listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
 			listener.Start();
 		}
 

@@ -8,6 +8,7 @@ namespace UCAgent.Controller.Agent {
 	/// </summary>
 	public abstract class DeviceAgent {
 		private volatile Thread thread;
+		private readonly object sync = new object();
 
 		public event AgentStateDelegate OnStateChanged;
 		public event DeviceConnectionDelegate OnNewConnection;
@@ -23,8 +24,10 @@ namespace UCAgent.Controller.Agent {
 					thread.IsBackground = true;
 					thread.Start();
 				} else {
-					thread = null;
-					StopListening();
+					lock (sync) {
+						thread = null;
+						StopListening();
+					}
 				}
 			}
 		}
@@ -41,7 +44,10 @@ namespace UCAgent.Controller.Agent {
 			Thread current = Thread.CurrentThread;
 			ChangeState(AgentState.Connecting);
 			try {
-				StartListening();
+				lock (sync) {
+					if (thread == current)
+						StartListening();
+				}
 				if (thread == current)
 					ChangeState(AgentState.Enabled);
 				while (thread == current) {
@@ -54,10 +60,15 @@ namespace UCAgent.Controller.Agent {
 				Console.WriteLine(ex.Message);
 			}
 			// When it can't listen, the agent stops without changing the saved choice.
-			if (thread == current)
-				thread = null;
-			StopListening();
-			ChangeState(AgentState.Disabled);
+			lock (sync) {
+				if (thread == current) {
+					thread = null;
+					StopListening();
+				}
+			}
+			// A run started since then reports its own state.
+			if (thread == null)
+				ChangeState(AgentState.Disabled);
 		}
 
 		private void ChangeState(AgentState state) {

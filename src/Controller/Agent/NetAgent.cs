@@ -16,6 +16,8 @@ namespace UCAgent.Controller.Agent {
 
 		protected override void StartListening() {
 			listener = new TcpListener(IPAddress.Any, PORT);
+			// Under Mono, connections that this side closed would keep the port from a restart.
+			listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
 			listener.Start();
 		}
 
