@@ -184,6 +184,7 @@ namespace UCAgent.Tests
             });
             Field<CheckBox>("checkBoxAuthEnabled").Checked = true;
             Assert.Equal(new[] { false, false, true }, accepted);
+            Settings.Default.Reload();
             Assert.True(UCSystem.AuthenticationEnabled);
             Assert.Equal(CryptographicUtils.hashSHA1(Encoding.UTF8.GetBytes("secret")), UCSystem.AuthenticationKey);
             Assert.Equal("phone", Field<TextBox>("textBoxAuthName").Text);
@@ -319,6 +320,7 @@ namespace UCAgent.Tests
                 Assert.Equal(icon, list.Items[0].ImageIndex);
                 list.Items[0].Selected = true;
                 Field<ToolStripMenuItem>("disconnectToolStripMenuItem").PerformClick();
+                Assert.Empty(phone.Read(32));
                 Wait.Until(() => list.Items.Count == 0 && Field<Thread>("updateThread") == null);
             }
         }

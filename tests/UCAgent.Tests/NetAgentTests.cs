@@ -62,19 +62,6 @@ namespace UCAgent.Tests
         }
 
         [Fact]
-        public void DisconnectEndsTheConnection()
-        {
-            using (var phone = Phone.Connect(NetAgent.PORT))
-            {
-                phone.Read(32);
-                Wait.Until(() => connection != null);
-                connection.Running = false;
-                Assert.Empty(phone.Read(32));
-                Wait.Until(() => !connection.Running);
-            }
-        }
-
-        [Fact]
         public void ProtectionAcceptsTheRightHashAndEncryptsBothWays()
         {
             var aes = Protect();
