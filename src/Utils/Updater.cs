@@ -15,9 +15,13 @@ namespace UCAgent.Utils {
 			request.Method = "GET";
 			WebResponse response = request.GetResponse();        
 			var reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8);
-			var content = reader.ReadToEnd();
-			reader.Close();
-			response.Close();
+			string content;
+			try {
+				content = reader.ReadToEnd();
+			} finally {
+				reader.Close();
+				response.Close();
+			}
 			return int.Parse(content);
         }
 	}

@@ -562,12 +562,13 @@ namespace UCAgent.View
 
             // The refresher starts only while the window is shown and none is already running.
             // Connections added while hidden show "00:00:00" until the next refresh, for example
-            // the one in showMainFormEvent.
-            if (Visible && updateThread == null)
-            {
-                updateThread = new Thread(UpdateConnectionListLoop);
-                updateThread.Start();
-            }
+            // the one in showMainFormEvent, which then starts it.
+            lock (listViewConnections)
+                if (Visible && updateThread == null)
+                {
+                    updateThread = new Thread(UpdateConnectionListLoop);
+                    updateThread.Start();
+                }
         }
 
         private void UpdateConnectionListLoop()
@@ -578,10 +579,13 @@ namespace UCAgent.View
                 // Each tick marshals the refresh onto the UI thread. The loop ends once the list
                 // is empty, so a later connection has to start a new thread.
                 Invoke(new DefaultDelegate(UpdateConnectionList));
-            } while (listViewConnections.Items.Count > 0);
 
-            // Cleared so that the next AddConnection sees no refresher and starts one again.
-            updateThread = null;
+                // Cleared under the lock AddConnection takes, so that the next AddConnection sees
+                // no refresher and starts one again.
+                lock (listViewConnections)
+                    if (listViewConnections.Items.Count == 0)
+                        updateThread = null;
+            } while (updateThread == Thread.CurrentThread);
         }
 
         /// <summary>
@@ -686,10 +690,16 @@ namespace UCAgent.View
 
         private void showMainFormEvent(object sender, EventArgs e)
         {
-            // Refreshes the rows before showing, since no refresher runs while the window is
-            // hidden.
+            // Refreshes the rows before showing, and starts the refresher that AddConnection
+            // leaves off while the window is hidden.
             UpdateConnectionList();
             Visible = true;
+            lock (listViewConnections)
+                if (listViewConnections.Items.Count > 0 && updateThread == null)
+                {
+                    updateThread = new Thread(UpdateConnectionListLoop);
+                    updateThread.Start();
+                }
             WindowState = FormWindowState.Normal;
             BringToFront();
         }
@@ -718,6 +728,7 @@ namespace UCAgent.View
                 // A cancelled dialog leaves both the box and UCSystem.Name unchanged.
                 UCSystem.Name = nameInputForm.AgentName;
             }
+            nameInputForm.Dispose();
 
             // Focus moves away so the box does not stay focused; clicking back into it raises
             // Enter and reopens the dialog.

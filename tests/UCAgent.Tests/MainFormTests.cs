@@ -301,15 +301,22 @@ namespace UCAgent.Tests
         }
 
         [Theory]
-        [InlineData(NetAgent.PORT, 1)]
-        [InlineData(BluetoothAgentTests.PORT, 0)]
-        public void ConnectionIsListedWithItsIconAndTimeAndDisconnectEndsIt(int port, int icon)
+        [InlineData(NetAgent.PORT, 1, false)]
+        [InlineData(BluetoothAgentTests.PORT, 0, false)]
+        [InlineData(NetAgent.PORT, 1, true)]
+        public void ConnectionIsListedWithItsIconAndTimeAndDisconnectEndsIt(int port, int icon, bool arrivesHidden)
         {
             Show();
+            if (arrivesHidden) Field<Button>("buttonDone").PerformClick();
             var list = Field<ListView>("listViewConnections");
             using (var phone = Phone.Connect(port))
             {
                 phone.Read(32);
+                if (arrivesHidden)
+                {
+                    Wait.Until(() => list.Items.Count == 1);
+                    Field<ToolStripMenuItem>("showSettingsToolStripMenuItem").PerformClick();
+                }
                 // The phone keeps talking: a Wi-Fi connection ends after 250 ms without a message.
                 Wait.Until(() =>
                 {

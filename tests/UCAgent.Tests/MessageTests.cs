@@ -1,4 +1,5 @@
 using UCAgent.Model.Messaging;
+using UCAgent.Utils;
 using Xunit;
 using static UCAgent.Model.Messaging.InputMessage;
 
@@ -26,8 +27,11 @@ namespace UCAgent.Tests
         }
 
         [Fact]
-        public void TimestampsReadBackAsSet()
+        public void NumbersReadBackAsWritten()
         {
+            var bytes = new byte[2];
+            ByteUtils.Insert((short)1, bytes, 0);
+            Assert.Equal(1, ByteUtils.FetchShort(bytes, 0));
             const long timestamp = 0x0102030405060708;
             var key = (KeyInputMessage)MessageManager.parse(new KeyInputMessage(false, false, false, false, 65, KeyInputType.Tap, timestamp).getBytes());
             var typed = (TypeCharMessage)MessageManager.parse(new TypeCharMessage('x', timestamp).getBytes());
