@@ -60,7 +60,7 @@ namespace UCAgent.View
                         // the value saved by an earlier check, not by this one.
                         new Thread(new ThreadStart(UpdateLastVersionAvailable)).Start();
                         int lastVersion = Settings.Default.lastVersionAvailable;
-                        if (lastVersion >= 0 && lastVersion > 4)
+                        if (lastVersion >= 0 && lastVersion > UpdateCheckForm.CURRENT_VERSION)
                             ShowUpdateForm();
                     }
                 }
@@ -517,7 +517,7 @@ namespace UCAgent.View
             {
                 new Thread(new ThreadStart(UpdateLastVersionAvailable)).Start();
                 int lastVersion = Settings.Default.lastVersionAvailable;
-                if (lastVersion >= 0 && lastVersion > 4)
+                if (lastVersion >= 0 && lastVersion > UpdateCheckForm.CURRENT_VERSION)
                     notifyIcon.ShowBalloonTip(20000);                
             }
         }

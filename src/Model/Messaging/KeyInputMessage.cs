@@ -6,8 +6,8 @@ namespace UCAgent.Model.Messaging {
 		public const byte CODE = 17;
 
 		public int KeyCode {
-			get { return ByteUtils.FetchInt(bytes, 4); }
-			set { ByteUtils.Insert(value, bytes, 4); }
+			get { return ByteUtils.FetchInt(bytes, INDEX_VALUE); }
+			set { ByteUtils.Insert(value, bytes, INDEX_VALUE); }
 		}
 
 		internal KeyInputMessage(byte[] bytes) {
