@@ -41,7 +41,7 @@ namespace UCAgent.Model {
 
 		public NetConnection() : this(0) {}
 
-		private int n = new Random().Next(100);
+		private int debugId = new Random().Next(100);
 
 		public NetConnection(int port) {
 			var endpoint = new IPEndPoint(IPAddress.Any, port);
@@ -86,7 +86,7 @@ namespace UCAgent.Model {
 			catch {}
 		}
 
-		private void SetAesVI(byte[] ivSeed) {
+		private void SetAesIV(byte[] ivSeed) {
 			aesIV = new byte[AES_IV_BYTES_COUNT];
 			var hash = CryptographicUtils.hashSHA1(ivSeed);
 			for (int i = 0; i < AES_IV_BYTES_COUNT; i++)
@@ -100,7 +100,7 @@ namespace UCAgent.Model {
 				ackMessage.AuthenticationRequired = true;
 				ackMessage.AuthenticationName = UCSystem.AuthenticationName;
 				var publicKey = ackMessage.PublicKey;
-				SetAesVI(publicKey);
+				SetAesIV(publicKey);
 				AuthenticationCheck = CryptographicUtils.hashSHA1(AuthenticationKey, publicKey);
 			}
 			socket.Send(ackMessage.getBytes());
@@ -122,7 +122,7 @@ namespace UCAgent.Model {
 
 		private void DoConnectionWork() {
 
-			Console.WriteLine("Start" +n);
+			Console.WriteLine("Start" +debugId);
 
 			int readed;
 			byte[] buffer = new byte[32];
@@ -173,9 +173,9 @@ namespace UCAgent.Model {
 					readed = socket.Receive(buffer);
 					if (readed != buffer.Length)
 						break;
-					UMessage recivedMessage = handleMessage(ParseBytes(buffer));
-					if (recivedMessage != null) {
-						byte[] bytesMessage = MessageBytes(recivedMessage);
+					UMessage replyMessage = handleMessage(ParseBytes(buffer));
+					if (replyMessage != null) {
+						byte[] bytesMessage = MessageBytes(replyMessage);
 						socket.Send(bytesMessage);
 					}
 				}
@@ -195,7 +195,7 @@ namespace UCAgent.Model {
 			}
 			catch {}
 
-			Console.WriteLine("Stop" + n);
+			Console.WriteLine("Stop" + debugId);
 
 
 			base.Stop();
