@@ -109,9 +109,7 @@ namespace UCAgent.Model {
 		private UMessage ParseBytes(byte[] buffer) {
 			if (!encryptedContent)
 				return MessageManager.parse(buffer);
-			var decryptedBuffer = crypto.Decrypt(buffer);
-			var message = MessageManager.parse(decryptedBuffer);
-			return message;
+			return MessageManager.parse(crypto.Decrypt(buffer));
 		}
 
 		private byte[] MessageBytes(UMessage message) {
@@ -175,8 +173,7 @@ namespace UCAgent.Model {
 						break;
 					UMessage replyMessage = handleMessage(ParseBytes(buffer));
 					if (replyMessage != null) {
-						byte[] bytesMessage = MessageBytes(replyMessage);
-						socket.Send(bytesMessage);
+						socket.Send(MessageBytes(replyMessage));
 					}
 				}
 			} catch(Exception ex){

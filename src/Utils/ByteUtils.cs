@@ -1,4 +1,3 @@
-using System;
 using System.Text;
 
 namespace UCAgent.Utils {
@@ -40,8 +39,7 @@ namespace UCAgent.Utils {
 		public static void Insert(string value, byte[] array, int startIndex, int finishIndex) {
 			byte[] buffer = null;
 			try {
-				UTF8Encoding myUTF8Encoding = new UTF8Encoding();
-				buffer = myUTF8Encoding.GetBytes(value);
+				buffer = new UTF8Encoding().GetBytes(value);
 			} catch {
 				buffer = new byte[0];
 			}
@@ -94,8 +92,7 @@ namespace UCAgent.Utils {
 				j++;
 			}
 			try {
-				UTF8Encoding myUTF8Encoding = new UTF8Encoding();
-				return myUTF8Encoding.GetString(bytes, 0, j);
+				return new UTF8Encoding().GetString(bytes, 0, j);
 			} catch{
 			}
 			return "";
